@@ -37,7 +37,7 @@ internal static class SparkplugCommandParts
             );
     }
 
-    public static void SubscriptionArguments(CommandBase command, Func<SparkplugSubscriptionArguments> getSubscriptionArguments)
+    public static void SubscriptionArguments(this CommandBase command, Func<SparkplugSubscriptionArguments> getSubscriptionArguments)
     {
         Arguments(command, getSubscriptionArguments, true, true);
         var sparkplugComponentTypesParameter =

@@ -119,6 +119,22 @@ private void HookEvents(EasySparkplugEdgeNode edgeNode)
 }
 
 /// <summary>
+/// Starts the edge node with the events hooked, and keeps the action going for its time span. The
+/// events are unhooked at the end, but the node stays started, so that a later "stop" stops it.
+/// </summary>
+private void ExecuteStart(EasySparkplugEdgeNode edgeNode)
+{
+    this.ExecuteSynchronously(
+        () =>
+        {
+            this.HookEvents(edgeNode);
+            this.TryOperation("Starting edge node...", edgeNode.Start);
+            return edgeNode;
+        },
+        this.UnhookEvents);
+}
+
+/// <summary>
 /// An infinite default keeps the node running until something stops it.
 /// </summary>
 protected override TimeSpan? GetDefaultNullableExecutionTimeSpan()
