@@ -53,6 +53,7 @@ namespace OpcLabs.EasySparkplug
     public class EasySparkplugConsumer : IEasySparkplugConsumer, IPluginManagement, IDisposable
     {
         private readonly object _lock = new();
+        private readonly object _connectLock = new();
         private readonly Dictionary<int, SparkplugSubscription> _subscriptions = new();
         private readonly Dictionary<string, List<WireMetric>> _births = new();
         private readonly Dictionary<string, Dictionary<string, SparkplugData>> _lastKnown = new();
@@ -78,7 +79,7 @@ namespace OpcLabs.EasySparkplug
 
         private IMqttClient Connect(SparkplugHostDescriptor hostDescriptor)
         {
-            lock (_lock)
+            lock (_connectLock)
             {
                 if (_client is not null) return _client;
                 _hostDescriptor = hostDescriptor ?? ImplicitHostDescriptor;
@@ -93,14 +94,13 @@ namespace OpcLabs.EasySparkplug
 
         public void Dispose()
         {
-            lock (_lock)
-            {
-                if (_client is null) return;
-                if (_hostDescriptor.HostId is not null)
-                    SparkplugTransport.Publish(_client, $"{_hostDescriptor.Namespace}/STATE/{_hostDescriptor.HostId}", SparkplugCodec.EncodeState(false), true);
-                SparkplugTransport.Disconnect(_client);
-                _client = null;
-            }
+            IMqttClient client;
+            lock (_connectLock) (client, _client) = (_client, null);
+            if (client is null) return;
+            // The client is let go of outside the lock, so that a message being handled can finish.
+            if (_hostDescriptor.HostId is not null)
+                SparkplugTransport.Publish(client, $"{_hostDescriptor.Namespace}/STATE/{_hostDescriptor.HostId}", SparkplugCodec.EncodeState(false), true);
+            SparkplugTransport.Disconnect(client);
         }
 
         private int Subscribe(SparkplugSubscriptionArguments arguments, Action<SparkplugSubscription, string, string, List<WireMetricName>> deliver)

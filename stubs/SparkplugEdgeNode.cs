@@ -159,6 +159,7 @@ namespace OpcLabs.EasySparkplug
 
         public void Stop()
         {
+            IMqttClient client;
             lock (_lock)
             {
                 if (_client is null) return;
@@ -169,13 +170,14 @@ namespace OpcLabs.EasySparkplug
                         Publish(Topic("DDEATH", device), Array.Empty<WireMetric>());
                         device.OnDeath();
                     }
-                var client = _client;
+                client = _client;
                 _client = null;
                 SparkplugTransport.Publish(client, Topic("NDEATH", this), DeathPayload());
                 if (_born) OnDeath();
                 _born = false;
-                SparkplugTransport.Disconnect(client);
             }
+            // The client is let go of outside the lock, so that a message being handled can finish.
+            SparkplugTransport.Disconnect(client);
         }
 
         public void Dispose() => Stop();
