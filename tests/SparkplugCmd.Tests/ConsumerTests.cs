@@ -26,8 +26,8 @@ public class ConsumerTests
         Assert.Equal(0, Cli.Run("consumer", "edgeNodeRebirth", group, "node").ExitCode);
 
         consumer.WaitFor($"DBIRTH {group}/node/data");
+        consumer.WaitFor("[Static/Int32Value, 0 {Int32}]");
         node.WaitFor("Rebirth: Device data");
-        Assert.Contains("[Static/Int32Value, 0 {Int32}]", consumer.Output);
         Assert.DoesNotContain("[Random", consumer.Output);
     }
 
@@ -42,6 +42,7 @@ public class ConsumerTests
         Cli.Run("consumer", "edgeNodeRebirth", group, "node");
 
         consumer.WaitFor($"DDATA {group}/node/demo");
+        Thread.Sleep(500);
 
         var data = consumer.Output[consumer.Output.IndexOf($"DDATA {group}/node/demo")..];
         Assert.Contains("[Simple, 0 {Int32}]", data);
@@ -138,7 +139,7 @@ public class ConsumerTests
         consumer.WaitFor($"NBIRTH {group}/node");
         Cli.Run("edgeNode", "--clientId", clientId, "//localhost", Cli.NewId("g"), "start", "!wait", "1");
 
-        Assert.Contains("[Simple, 0 {Int32}]", consumer.Output);
+        consumer.WaitFor("[Simple, 0 {Int32}]");
         node.WaitFor("SystemConnectionStateChanged: Disconnected from //localhost");
     }
 
