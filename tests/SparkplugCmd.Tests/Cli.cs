@@ -51,7 +51,11 @@ internal sealed class Cli : IDisposable
 
     public static Cli Start(params string[] args) => StartIn(NewFolder(), args);
 
-    public static (int ExitCode, string Output) Run(params string[] args) => Start(args).WaitForExit();
+    public static (int ExitCode, string Output) Run(params string[] args)
+    {
+        using var cli = Start(args);
+        return cli.WaitForExit();
+    }
 
     public string Output
     {
