@@ -104,11 +104,9 @@ namespace OpcLabs.EasySparkplug
 
     public class SparkplugPayload
     {
-        internal SparkplugPayload(Dictionary<string, SparkplugData> metricDataDictionary, ulong? sequenceNumber) =>
-            (MetricDataDictionary, SequenceNumber) = (metricDataDictionary, sequenceNumber);
+        internal SparkplugPayload(Dictionary<string, SparkplugData> metricDataDictionary) => MetricDataDictionary = metricDataDictionary;
 
         public Dictionary<string, SparkplugData> MetricDataDictionary { get; }
-        public ulong? SequenceNumber { get; }
     }
 
     public interface ISparkplugProducer
@@ -159,8 +157,7 @@ namespace OpcLabs.EasySparkplug
         public string Source { get; }
         public SparkplugPayload Payload { get; }
 
-        public override string ToString() => $"{MessageType} {Source}" +
-            (Payload?.SequenceNumber is { } sequenceNumber ? $" (seq {sequenceNumber})" : "");
+        public override string ToString() => $"{MessageType} {Source}";
     }
 
     public class SparkplugProducerPublishingErrorEventArgs : OperationEventArgs

@@ -132,7 +132,7 @@ namespace OpcLabs.EasySparkplug
                 var metricData = metrics.Where(metric => (metric.Known || arguments.AllowUnknownMetrics) && subscription.MetricMatches(metric.Name))
                     .GroupBy(metric => metric.Name).ToDictionary(group => group.Key, group => group.Last().Data);
                 if (metricData.Count == 0 && messageType.EndsWith("DATA")) return;
-                callback(this, new(messageType, source, new SparkplugPayload(metricData, null)));
+                callback(this, new(messageType, source, new SparkplugPayload(metricData)));
             });
 
         public int SubscribeMetric(SparkplugMetricSubscriptionArguments arguments, EventHandler<EasySparkplugMetricNotificationEventArgs> callback) =>
