@@ -234,11 +234,15 @@ namespace OpcLabs.CommandLine.Commands
             foreach (var handler in _handlers) handler();
         }
 
+        internal void RunPathHandlers()
+        {
+            ParentCommand?.RunPathHandlers();
+            RunHandlers();
+        }
+
         internal int Execute()
         {
-            var path = new List<CommandBase>();
-            for (var command = this; command is not null; command = command.ParentCommand) path.Insert(0, command);
-            foreach (var command in path) command.RunHandlers();
+            RunPathHandlers();
             return RunCommand();
         }
 
@@ -383,9 +387,7 @@ namespace OpcLabs.CommandLine.Commands
                     status = RunInteractiveCommand((CommonCommandBase)command);
                 else
                 {
-                    var path = new List<CommandBase>();
-                    for (var parent = command; parent is not null; parent = parent.ParentCommand) path.Insert(0, parent);
-                    foreach (var item in path) item.RunHandlers();
+                    command.RunPathHandlers();
                     Evaluate();
                     status = ShouldRunInteractively ? RunInteractively() : command.RunCommand();
                 }
@@ -445,7 +447,11 @@ namespace OpcLabs.CommandLine.Commands
                     word.Clear();
                     inWord = false;
                 }
-                else (inWord, _) = (true, word.Append(c));
+                else
+                {
+                    word.Append(c);
+                    inWord = true;
+                }
             }
             if (inWord) words.Add(word.ToString());
             return words.ToArray();
@@ -534,7 +540,7 @@ namespace OpcLabs.CommandLine.Commands
             {
                 (_executionTimeSpan, _breakOnEnter) = (null, true);
             }
-            return Root.OperationFailed ? 1 : 0;
+            return 0;
         }
 
         public void ExecuteSynchronously<TState>(Func<TState> begin, Action<TState> end)

@@ -191,8 +191,10 @@ namespace OpcLabs.EasySparkplug
             }
         }
 
-        private byte[] DeathPayload() => SparkplugCodec.Encode(Version,
-            new[] { new WireMetric("bdSeq", null, new SparkplugData(_birthDeathSequenceNumber, SparkplugDataType.Int64)) }, null);
+        private WireMetric BirthDeathSequenceMetric =>
+            new("bdSeq", null, new SparkplugData(_birthDeathSequenceNumber, SparkplugDataType.Int64));
+
+        private byte[] DeathPayload() => SparkplugCodec.Encode(Version, new[] { BirthDeathSequenceMetric }, null);
 
         private void Publish(string topic, IEnumerable<WireMetric> metrics)
         {
@@ -224,7 +226,7 @@ namespace OpcLabs.EasySparkplug
                 if (producer == this)
                     metrics.InsertRange(0, new[]
                     {
-                        new WireMetric("bdSeq", null, new SparkplugData(_birthDeathSequenceNumber, SparkplugDataType.Int64)),
+                        BirthDeathSequenceMetric,
                         new WireMetric(RebirthMetricName, null, new SparkplugData(false, SparkplugDataType.Boolean)),
                     });
                 Publish(Topic(producer == this ? "NBIRTH" : "DBIRTH", producer), metrics);
