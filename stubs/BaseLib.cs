@@ -176,7 +176,7 @@ namespace OpcLabs.BaseLib.Extensions.Hosting
 
         public static IHostBuilder ConfigureConfigurationInRoamingUserStoreForApplication(this IHostBuilder hostBuilder, bool reloadOnChange) =>
             hostBuilder.ConfigureAppConfiguration((context, builder) => builder.AddJsonFile(Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify),
                 context.HostingEnvironment.ApplicationName, "appsettings.json"), true, reloadOnChange));
     }
 

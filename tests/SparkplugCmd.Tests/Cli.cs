@@ -39,8 +39,7 @@ internal sealed class Cli : IDisposable
     public static string NewFolder()
     {
         var folder = Path.Combine(Path.GetTempPath(), "sparkplugcmd-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(folder, ".local", "share"));
-        Directory.CreateDirectory(Path.Combine(folder, ".config"));
+        Directory.CreateDirectory(folder);
         return folder;
     }
 

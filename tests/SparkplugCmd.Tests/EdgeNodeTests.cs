@@ -83,11 +83,13 @@ public class EdgeNodeTests
     [Theory]
     [InlineData("appsettings.json", "{{\"EasySparkplugEdgeNode\": {{\"GroupId\": \"{0}\"}}}}")]
     [InlineData("appsettings.ini", "[EasySparkplugEdgeNode]\nGroupId={0}")]
+    [InlineData(".config/SparkplugCmd/appsettings.json", "{{\"EasySparkplugEdgeNode\": {{\"GroupId\": \"{0}\"}}}}")]
     [InlineData("appsettings.xml", "<configuration><EasySparkplugEdgeNode><GroupId>{0}</GroupId></EasySparkplugEdgeNode></configuration>")]
     public void ConfigurationFile_SetsTheEdgeNodeDefaults(string fileName, string content)
     {
         var group = Cli.NewId("g");
         var folder = Cli.NewFolder();
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, fileName))!);
         File.WriteAllText(Path.Combine(folder, fileName), string.Format(content, group));
         using var node = Cli.StartIn(folder, "edgeNode", "start", "!wait", "1");
 

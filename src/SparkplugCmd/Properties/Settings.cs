@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 namespace SparkplugCmd.Properties;
@@ -8,6 +9,11 @@ namespace SparkplugCmd.Properties;
 internal sealed class Settings : ApplicationSettingsBase
 {
     public static Settings Default { get; } = (Settings)Synchronized(new Settings());
+
+    /// <summary>
+    /// The user's local application-data folder is created when missing; without it, the user's configuration file has no path.
+    /// </summary>
+    static Settings() => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 
     /// <summary>
     /// Whether usage telemetry may be sent.
