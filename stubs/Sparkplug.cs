@@ -252,7 +252,7 @@ namespace OpcLabs.EasySparkplug
                     break;
                 case DateTime time:
                     output.WriteTag(11, WireFormat.WireType.Varint);
-                    output.WriteUInt64(unchecked((ulong)new DateTimeOffset(DateTime.SpecifyKind(time, DateTimeKind.Utc)).ToUnixTimeMilliseconds()));
+                    output.WriteUInt64(unchecked((ulong)new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeMilliseconds()));
                     break;
                 case float single:
                     output.WriteTag(12, WireFormat.WireType.Fixed32);
@@ -298,7 +298,7 @@ namespace OpcLabs.EasySparkplug
                 case float single: output.WriteFloat(single); break;
                 case bool boolean: output.WriteBool(boolean); break;
                 case string text: output.WriteString(text); break;
-                case DateTime time: output.WriteInt64(new DateTimeOffset(DateTime.SpecifyKind(time, DateTimeKind.Utc)).ToUnixTimeMilliseconds()); break;
+                case DateTime time: output.WriteInt64(new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeMilliseconds()); break;
                 default:
                     if (type == 3) output.WriteInt32(Convert.ToInt32(value));
                     else output.WriteInt64(unchecked(value is ulong large ? (long)large : Convert.ToInt64(value)));
@@ -306,11 +306,10 @@ namespace OpcLabs.EasySparkplug
             }
         });
 
-        public static (List<WireMetric> Metrics, ulong? SequenceNumber) Decode(SparkplugVersions version, byte[] bytes)
+        public static List<WireMetric> Decode(SparkplugVersions version, byte[] bytes)
         {
             bool kura = version == SparkplugVersions.PayloadA;
             var metrics = new List<WireMetric>();
-            ulong? sequenceNumber = null;
             var input = new CodedInputStream(bytes);
             for (uint tag; (tag = input.ReadTag()) != 0;)
             {
@@ -321,15 +320,12 @@ namespace OpcLabs.EasySparkplug
                         var metricBytes = input.ReadBytes().ToByteArray();
                         metrics.Add(kura ? DecodeKuraMetric(metricBytes) : DecodeMetric(metricBytes));
                         break;
-                    case 3 when !kura:
-                        sequenceNumber = input.ReadUInt64();
-                        break;
                     default:
                         input.SkipLastField();
                         break;
                 }
             }
-            return (metrics, sequenceNumber);
+            return metrics;
         }
 
         private static WireMetric DecodeMetric(byte[] bytes)

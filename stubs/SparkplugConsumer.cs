@@ -138,7 +138,7 @@ namespace OpcLabs.EasySparkplug
         public int SubscribeMetric(SparkplugMetricSubscriptionArguments arguments, EventHandler<EasySparkplugMetricNotificationEventArgs> callback) =>
             Subscribe(arguments, (subscription, messageType, source, metrics) =>
             {
-                if (messageType == "STATE") return;
+                if (messageType == "STATE" || !arguments.ComponentTypes.HasFlag(SparkplugComponentTypes.Payload)) return;
                 foreach (var metric in metrics.Where(metric => (metric.Known || arguments.AllowUnknownMetrics) && subscription.MetricMatches(metric.Name)
                     && Passes(arguments.HistoricalFilter, metric.Data.IsHistorical) && Passes(arguments.TransientFilter, metric.Data.IsTransient)))
                     callback(this, new(null, source, metric.Name, metric.Data));
@@ -167,7 +167,7 @@ namespace OpcLabs.EasySparkplug
                 if (parts.Length < 4 || parts[2].EndsWith("CMD")) return;
                 var (groupId, messageType, edgeNodeId, deviceId) = (parts[1], parts[2], parts[3], parts.Length > 4 ? parts[4] : null);
                 var source = $"{groupId}/{edgeNodeId}" + (deviceId is null ? "" : "/" + deviceId);
-                var wireMetrics = SparkplugCodec.Decode(_hostDescriptor.SparkplugVersion, payload).Metrics;
+                var wireMetrics = SparkplugCodec.Decode(_hostDescriptor.SparkplugVersion, payload);
                 if (messageType.EndsWith("BIRTH"))
                 {
                     _births[source] = wireMetrics.Where(metric => metric.Name is not null).ToList();

@@ -270,7 +270,7 @@ namespace OpcLabs.EasySparkplug
                 var producer = parts.Length > 4 ? Devices.FirstOrDefault(device => device.Name == parts[4]) : (SparkplugProducer)this;
                 if (producer is null) return;
                 var source = $"{GroupId}/{EdgeNodeId}" + (parts.Length > 4 ? "/" + parts[4] : "");
-                foreach (var wireMetric in SparkplugCodec.Decode(Version, payload).Metrics)
+                foreach (var wireMetric in SparkplugCodec.Decode(Version, payload))
                 {
                     var metric = producer.Metrics.FirstOrDefault(item => wireMetric.Name is null ? item.Alias == wireMetric.Alias : item.Name == wireMetric.Name);
                     var name = metric?.Name ?? wireMetric.Name ?? $"(alias {wireMetric.Alias})";

@@ -29,6 +29,8 @@ internal sealed class Cli : IDisposable
         startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SparkplugCmd.dll"));
         foreach (var arg in args) startInfo.ArgumentList.Add(arg);
         startInfo.Environment["HOME"] = home;
+        // A time zone away from UTC, so that a time that is not converted shows.
+        startInfo.Environment["TZ"] = "Europe/Berlin";
         _process = Process.Start(startInfo)!;
         _process.OutputDataReceived += (_, e) => Append(e.Data);
         _process.ErrorDataReceived += (_, e) => Append(e.Data);

@@ -58,7 +58,10 @@ public class ConsumerTests
             "--allowUnknownMetrics", "true", "!wait", "30");
         using var historical = Cli.Start("consumer", "subscribeMetric", group, "node", "#", "Random",
             "--allowUnknownMetrics", "true", "--historicalFilter", "True", "!wait", "30");
+        using var status = Cli.Start("consumer", "subscribeMetric", group, "node", "#", "Random",
+            "--allowUnknownMetrics", "true", "--componentTypes", "PrimaryApplicationStatus", "!wait", "30");
         historical.WaitFor("Running");
+        status.WaitFor("Running");
 
         unknown.WaitFor($"MetricNotification: {group}/node Random = ");
         Assert.DoesNotContain("MetricNotification", known.Output);
@@ -66,6 +69,7 @@ public class ConsumerTests
         known.WaitFor($"MetricNotification: {group}/node Random = ");
         Thread.Sleep(1500);
         Assert.DoesNotContain("MetricNotification", historical.Output);
+        Assert.DoesNotContain("MetricNotification", status.Output);
     }
 
     [Fact]
@@ -80,10 +84,12 @@ public class ConsumerTests
         Assert.Equal(0, Cli.Run("consumer", "publishMetric", "Static/Int32Value", "[Int32]3141", group, "node", "data").ExitCode);
         Cli.Run("consumer", "publishMetric", "Static/Int8Value", "[SByte]-5", group, "node", "data");
         Cli.Run("consumer", "publishMetric", "Simple", "[Int32]9", group, "node", "--dataType", "Int64");
+        Cli.Run("consumer", "publishMetric", "Static/DateTimeValue", "[DateTime]2026-01-01T10:00:00Z", group, "node", "data");
 
         node.WaitFor($"MetricNotification: {group}/node/data Static/Int32Value = 3141 {{Int32}}");
         node.WaitFor($"MetricNotification: {group}/node/data Static/Int8Value = -5 {{Int8}}");
         node.WaitFor($"MetricNotification: {group}/node Simple = 9 {{Int64}}");
+        node.WaitFor($"MetricNotification: {group}/node/data Static/DateTimeValue = 2026-01-01T10:00:00.0000000Z {{DateTime}}");
         consumer.WaitFor($"{group}/node/data Static/Int32Value = 3141 {{Int32}}");
         consumer.WaitFor($"{group}/node/data Static/Int8Value = -5 {{Int8}}");
     }
