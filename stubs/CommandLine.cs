@@ -255,7 +255,7 @@ namespace OpcLabs.CommandLine.Commands
         public T ParseEnum<T>(string text) where T : struct, Enum
         {
             long value = 0;
-            foreach (var name in text.Split('|', ',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
+            foreach (var name in text.Split(new[] { '|', ',' }, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
             {
                 if (!Enum.TryParse<T>(name, true, out var member) || !Enum.IsDefined(member))
                     throw new CommandParsingException(Application,
