@@ -47,9 +47,6 @@ namespace OpcLabs.EasySparkplug
     {
         public SparkplugBrokerDescriptor BrokerDescriptor { get; set; } = new("mqtt://localhost");
         public string ClientId { get; set; }
-
-        public static implicit operator SparkplugConnectionDescriptor(SparkplugBrokerDescriptor brokerDescriptor) =>
-            new() { BrokerDescriptor = brokerDescriptor };
     }
 
     public class SparkplugSystemDescriptor

@@ -98,7 +98,7 @@ namespace OpcLabs.EasySparkplug
             lock (_connectLock) (client, _client) = (_client, null);
             if (client is null) return;
             // The client is let go of outside the lock, so that a message being handled can finish.
-            if (_hostDescriptor.HostId is not null)
+            if (_hostDescriptor.HostId is not null && client.IsConnected)
                 SparkplugTransport.Publish(client, $"{_hostDescriptor.Namespace}/STATE/{_hostDescriptor.HostId}", SparkplugCodec.EncodeState(false), true);
             SparkplugTransport.Disconnect(client);
         }

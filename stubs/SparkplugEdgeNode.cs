@@ -172,7 +172,7 @@ namespace OpcLabs.EasySparkplug
                     }
                 client = _client;
                 _client = null;
-                SparkplugTransport.Publish(client, Topic("NDEATH", this), DeathPayload());
+                if (client.IsConnected) SparkplugTransport.Publish(client, Topic("NDEATH", this), DeathPayload());
                 if (_born) OnDeath();
                 _born = false;
             }

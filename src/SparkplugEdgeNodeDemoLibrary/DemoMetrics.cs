@@ -21,7 +21,7 @@ public static class DemoMetrics
                 .ReadWriteValue(0),
             new SparkplugMetric("Random")
                 .ReadValueFunction(() => Random.NextDouble()),
-            new SparkplugMetric("Radom/Nested")
+            new SparkplugMetric("Random/Nested")
                 .ReadValueFunction(() => Random.NextDouble()),
             new SparkplugMetric("WriteFailure")
                 .WriteFunction<int>(data => false) // Always fails

@@ -97,4 +97,22 @@ public class EdgeNodeTests
 
         Assert.Contains($"Birth: Edge node {group}/easySparkplugDemo", output);
     }
+
+    [Theory]
+    [InlineData("EasySparkplugEdgeNode", "SystemDescriptor", "edgeNode", "//localhost", "start")]
+    [InlineData("EasySparkplugConsumer", "ImplicitHostDescriptor", "consumer", "//localhost", "subscribePayload")]
+    public void BrokerArgument_KeepsTheConfiguredClientId(string section, string descriptor, params string[] args)
+    {
+        var clientId = Cli.NewId("c");
+        using var node = Cli.Start("edgeNode", "--clientId", clientId, "//localhost", Cli.NewId("g"), "start", "!wait", "6");
+        node.WaitFor("Running");
+        var folder = Cli.NewFolder();
+        File.WriteAllText(Path.Combine(folder, "appsettings.json"),
+            $"{{\"{section}\": {{\"{descriptor}\": {{\"ConnectionDescriptor\": {{\"ClientId\": \"{clientId}\"}}}}}}}}");
+        using var other = Cli.StartIn(folder, [.. args, "!wait", "1"]);
+        other.WaitForExit();
+
+        node.WaitFor("SystemConnectionStateChanged: Disconnected from //localhost");
+        Assert.Equal(0, node.WaitForExit().ExitCode);
+    }
 }

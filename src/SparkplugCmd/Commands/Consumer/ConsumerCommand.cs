@@ -104,7 +104,7 @@ internal class ConsumerCommand : TargetObjectCommand<EasySparkplugConsumer>
 
         // Arguments
         AddArgument("resourceDescriptor", $"Sparkplug broker descriptor (default {EasySparkplugConsumerCore.DefaultImplicitHostDescriptor.ConnectionDescriptor.BrokerDescriptor})",
-            (_, argument) => Target.ImplicitHostDescriptor.ConnectionDescriptor = new SparkplugBrokerDescriptor(argument.ValueNotNull()));
+            (_, argument) => Target.ImplicitHostDescriptor.ConnectionDescriptor.BrokerDescriptor = new SparkplugBrokerDescriptor(argument.ValueNotNull()));
 
         // Sparkplug-version specific arguments.
         var sparkplugVersionSyntax = AddParameter("sparkplugVersion", EnumUtilities.NameChoiceSyntaxString(typeof(SparkplugVersions)));

@@ -70,7 +70,7 @@ protected override void Reset(CommandBase parentCommand)
     // on a freshly cleared command.
     base.Reset(parentCommand);
     // Arguments
-    this.AddArgument("resourceDescriptor", $"Sparkplug broker descriptor (default {EasySparkplugEdgeNodeCore.DefaultSystemDescriptor.ConnectionDescriptor.BrokerDescriptor})", (application, argument) => this.Target.SystemDescriptor.ConnectionDescriptor = new SparkplugBrokerDescriptor(argument.ValueNotNull()));
+    this.AddArgument("resourceDescriptor", $"Sparkplug broker descriptor (default {EasySparkplugEdgeNodeCore.DefaultSystemDescriptor.ConnectionDescriptor.BrokerDescriptor})", (application, argument) => this.Target.SystemDescriptor.ConnectionDescriptor.BrokerDescriptor = new SparkplugBrokerDescriptor(argument.ValueNotNull()));
     this.AddArgument("groupId", "Group ID (default easyGroup)", (application, argument) => this.Target.GroupId = argument.ValueNotNull());
     this.AddArgument("edgeNodeId", "Edge Node ID (default )", (application, argument) => this.Target.EdgeNodeId = argument.ValueNotNull());
     // Parameters
