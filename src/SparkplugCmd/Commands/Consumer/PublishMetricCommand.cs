@@ -118,10 +118,10 @@ internal class PublishMetricCommand : ArgumentsActionCommand<SparkplugMetricPubl
             (_, option) => CurrentArguments.MetricData.DataType = ParseEnum<SparkplugDataType>(option.ValueNotNull()));
 
         // Options
-        var metricIdentificationMode = AddParameter("sparkplugMetricIdentificationMode", EnumUtilities.NameChoiceSyntaxString(typeof(SparkplugMetricIdentificationMode)));
+        var metricIdentificationModeSyntax = AddParameter("sparkplugMetricIdentificationMode", EnumUtilities.NameChoiceSyntaxString(typeof(SparkplugMetricIdentificationMode)));
         // Like the data type option, this help text shows the current default value of the
         // argument set at reset time.
-        AddOption($"--metricIdentificationMode|-mim {metricIdentificationMode}", $"Metric identification mode (default {CurrentArguments.MetricIdentificationMode})", CommandOptionType.SingleValue,
+        AddOption($"--metricIdentificationMode|-mim {metricIdentificationModeSyntax}", $"Metric identification mode (default {CurrentArguments.MetricIdentificationMode})", CommandOptionType.SingleValue,
             (_, option) => CurrentArguments.MetricIdentificationMode = ParseEnum<SparkplugMetricIdentificationMode>(option.ValueNotNull()));
 
         // Usage examples
