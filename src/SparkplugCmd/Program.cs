@@ -94,10 +94,8 @@ internal static class Program
         {
             using var host = Configure(CreateHostBuilder(args), traceRecordingControl).Build();
             var application = CommandLineApplicationUtilities.CreateCommon("SparkplugCmd");
-            // The value 5 is passed through as the base class's "moreLevels".
-            var rootCommand = new RootCommand(application, host.Services, 5);
-            int status = application.Main(rootCommand, args);
-            return status;
+            var rootCommand = new RootCommand(application, host.Services, moreLevels: 5);
+            return application.Main(rootCommand, args);
         }
     }
 }

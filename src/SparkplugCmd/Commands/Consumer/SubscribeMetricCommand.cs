@@ -72,7 +72,7 @@ internal class SubscribeMetricCommand :
     /// </summary>
     protected override bool ExecuteCommand()
     {
-        ExecuteSubscribeMetricCommand(((ConsumerCommand)ParentCommand).Target, CurrentArguments);
+        ExecuteSubscribeMetricCommand(Consumer, CurrentArguments);
         return true;
     }
 

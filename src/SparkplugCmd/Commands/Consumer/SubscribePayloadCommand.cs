@@ -107,7 +107,7 @@ internal class SubscribePayloadCommand :
     /// </summary>
     protected override bool ExecuteCommand()
     {
-        ExecuteSubscribePayloadCommand(((ConsumerCommand)ParentCommand).Target, CurrentArguments);
+        ExecuteSubscribePayloadCommand(Consumer, CurrentArguments);
         return true;
     }
 

@@ -32,8 +32,7 @@ internal class DeviceCommand : TargetObjectCommand<SparkplugDevice>
     /// </summary>
     private static SparkplugDevice CreateDevice(CommandBase command)
     {
-        var deviceCommand = (DeviceCommand) command;
-        return deviceCommand._device;
+        return ((DeviceCommand)command)._device;
     }
 
     protected override void Reset(CommandBase parentCommand)

@@ -42,7 +42,7 @@ public static void AddToParent(CommandBase parentCommand)
 {
     // The parent is checked here because it is also captured by the factory lambda that builds the
     // command.
-    Always.RequiresNotNull((object)parentCommand, nameof(parentCommand));
+    Always.RequiresNotNull(parentCommand, nameof(parentCommand));
     parentCommand.AddCommand("start",
         app => new StartCommand(app, parentCommand));
 }

@@ -28,7 +28,7 @@ public StopCommand(CommandLineApplication application, CommandBase parentCommand
 /// <param name="parentCommand">Command object that represents the parent command.</param>
 public static void AddToParent(CommandBase parentCommand)
 {
-    Always.RequiresNotNull((object)parentCommand, nameof(parentCommand));
+    Always.RequiresNotNull(parentCommand, nameof(parentCommand));
     parentCommand.AddCommand("stop",
         app => new StopCommand(app, parentCommand));
 }
