@@ -54,6 +54,7 @@ namespace OpcLabs.EasySparkplug
         public SparkplugConnectionDescriptor ConnectionDescriptor { get; set; } = new();
         public SparkplugVersions SparkplugVersion { get; set; } = SparkplugVersions.Version4_0;
         internal string Namespace => SparkplugVersion == SparkplugVersions.PayloadA ? "spAv1.0" : "spBv1.0";
+        internal string StateTopic(string hostId) => hostId is null ? null : $"{Namespace}/STATE/{hostId}";
     }
 
     public class SparkplugHostDescriptor : SparkplugSystemDescriptor

@@ -83,7 +83,7 @@ namespace OpcLabs.EasySparkplug
             {
                 if (_client is not null) return _client;
                 _hostDescriptor = hostDescriptor ?? ImplicitHostDescriptor;
-                var stateTopic = _hostDescriptor.HostId is null ? null : $"{_hostDescriptor.Namespace}/STATE/{_hostDescriptor.HostId}";
+                var stateTopic = _hostDescriptor.StateTopic(_hostDescriptor.HostId);
                 var client = SparkplugTransport.Connect(_hostDescriptor.ConnectionDescriptor, stateTopic, SparkplugCodec.EncodeState(false), true,
                     OnMessage, null);
                 SparkplugTransport.Subscribe(client, _hostDescriptor.Namespace + "/#");
@@ -98,8 +98,8 @@ namespace OpcLabs.EasySparkplug
             lock (_connectLock) (client, _client) = (_client, null);
             if (client is null) return;
             // The client is let go of outside the lock, so that a message being handled can finish.
-            if (_hostDescriptor.HostId is not null && client.IsConnected)
-                SparkplugTransport.Publish(client, $"{_hostDescriptor.Namespace}/STATE/{_hostDescriptor.HostId}", SparkplugCodec.EncodeState(false), true);
+            if (_hostDescriptor.StateTopic(_hostDescriptor.HostId) is { } stateTopic && client.IsConnected)
+                SparkplugTransport.Publish(client, stateTopic, SparkplugCodec.EncodeState(false), true);
             SparkplugTransport.Disconnect(client);
         }
 
@@ -211,7 +211,7 @@ namespace OpcLabs.EasySparkplug
         public void EdgeNodeRebirth(SparkplugHostDescriptor hostDescriptor, string groupId, string edgeNodeId)
         {
             var client = Connect(hostDescriptor);
-            var metric = new WireMetric("Node Control/Rebirth", null, new SparkplugData(true, SparkplugDataType.Boolean));
+            var metric = new WireMetric(EasySparkplugEdgeNode.RebirthMetricName, null, new SparkplugData(true, SparkplugDataType.Boolean));
             SparkplugTransport.Publish(client, $"{_hostDescriptor.Namespace}/{groupId}/NCMD/{edgeNodeId}",
                 SparkplugCodec.Encode(_hostDescriptor.SparkplugVersion, new[] { metric }, null));
         }

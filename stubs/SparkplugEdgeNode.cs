@@ -108,7 +108,7 @@ namespace OpcLabs.EasySparkplug
 
     public class EasySparkplugEdgeNode : SparkplugProducer, IEasySparkplugEdgeNode, IDisposable
     {
-        private const string RebirthMetricName = "Node Control/Rebirth";
+        internal const string RebirthMetricName = "Node Control/Rebirth";
         private readonly object _lock = new();
         private IMqttClient _client;
         private Timer _timer;
@@ -147,7 +147,7 @@ namespace OpcLabs.EasySparkplug
                 _birthDeathSequenceNumber++;
                 ulong alias = 0;
                 foreach (var metric in Producers.SelectMany(producer => producer.Metrics)) metric.Alias = ++alias;
-                var stateTopic = PrimaryHostId is null ? null : $"{SystemDescriptor.Namespace}/STATE/{PrimaryHostId}";
+                var stateTopic = SystemDescriptor.StateTopic(PrimaryHostId);
                 _client = SparkplugTransport.Connect(SystemDescriptor.ConnectionDescriptor, Topic("NDEATH", this), DeathPayload(), false,
                     OnMessage, () => SystemConnectionStateChanged?.Invoke(this, new(false, SystemDescriptor.ConnectionDescriptor.BrokerDescriptor)));
                 SystemConnectionStateChanged?.Invoke(this, new(true, SystemDescriptor.ConnectionDescriptor.BrokerDescriptor));
